@@ -175,23 +175,15 @@ public class clientSocket : TcpClient
     private void read_callback(IAsyncResult ar)
     {
         StateObject state = (StateObject)ar.AsyncState;
-        NetworkStream stream = this.GetStream();
 
         if (state.workSocket == null || !state.workSocket.Connected)
         {
-            try
-            {
-                stream.EndRead(ar);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
             return;
         }
 
         try
         {
+            NetworkStream stream = this.GetStream();
             int readLen = stream.EndRead(ar);
 
             if (readLen > 0)
@@ -201,6 +193,13 @@ public class clientSocket : TcpClient
                 DateArrivaCount++;   //添加读取计数
 
                 MessageBuff.Add2Queue(state.buffer, 0, readLen);
+                onLog(this, "DateArrivaCount=" + DateArrivaCount + " read=" + readLen);
+
+                MessageDate msg;
+                while (DataArrivaled != null && (msg = pre_Decode()) != null)
+                {
+                    onDataArr(this, msg);
+                }
 
                 //开始下次异步
                 stream.BeginRead(state.buffer, 0, StateObject.BUFFER_SIZE, new AsyncCallback(read_callback), state);
@@ -215,6 +214,10 @@ public class clientSocket : TcpClient
         catch (SocketException ex)
         {
             onSocketError(this, ex.Message + "  SocketErrorCode=" + ex.SocketErrorCode + "   NativeErrorCode" + ex.NativeErrorCode + "  ErrorCode" + ex.ErrorCode);
+        }
+        catch (InvalidOperationException)
+        {
+            // DisConnect 关闭了流, 挂起的读取在此结束 (含 ObjectDisposedException)
         }
     }
 
@@ -286,5 +289,6 @@ public class clientSocket : TcpClient
         {
             onSocketError(this, ex.Message);
         }
+        onConnected(this);
     }
 }

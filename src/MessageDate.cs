@@ -30,8 +30,8 @@ public class MessageDate
             MessageOrder = BitConverter.ToUInt16(data, 4);
             MessageCmd = BitConverter.ToUInt16(data, 6);
             MessageSCmd = BitConverter.ToUInt16(data, 8);
-            MessageUid = BitConverter.ToUInt16(data, 10);
-            MessageToken = BitConverter.ToUInt16(data, 14);
+            MessageUid = BitConverter.ToInt32(data, 10);
+            MessageToken = BitConverter.ToInt32(data, 14);
             MessageCheck = data[18];
             MessageEnd = data[19];
 
@@ -117,7 +117,7 @@ public class MessageDate
     }
 
 
-    private static string key = "REPLACE_WITH_KEY_ALPHABET";
+    private static string key = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz_";
     public static string jalrevex_Decodeencrypt_str(string str)
     {
         if (!MessageDate.CheckString_isD(str))
