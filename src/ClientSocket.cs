@@ -175,15 +175,15 @@ public class clientSocket : TcpClient
     private void read_callback(IAsyncResult ar)
     {
         StateObject state = (StateObject)ar.AsyncState;
+        NetworkStream stream = NetStream;
 
-        if (state.workSocket == null || !state.workSocket.Connected)
+        if (state.workSocket == null || stream == null)
         {
             return;
         }
 
         try
         {
-            NetworkStream stream = this.GetStream();
             int readLen = stream.EndRead(ar);
 
             if (readLen > 0)
@@ -214,6 +214,11 @@ public class clientSocket : TcpClient
         catch (SocketException ex)
         {
             onSocketError(this, ex.Message + "  SocketErrorCode=" + ex.SocketErrorCode + "   NativeErrorCode" + ex.NativeErrorCode + "  ErrorCode" + ex.ErrorCode);
+        }
+        catch (System.IO.IOException ex)
+        {
+            onSocketError(this, ex.Message);
+            DisConnect();
         }
         catch (InvalidOperationException)
         {

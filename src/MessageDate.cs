@@ -140,7 +140,7 @@ public class MessageDate
         for (ci = 0; ci < Encrypt_str.Length / 2; ci++)
         {
             int CI_int = Convert.ToInt32(Encrypt_str.Substring(ci, 1) + Encrypt_str.Substring(ci + Encrypt_str.Length / 2, 1));
-            if (CI_int > NewKey.Length)
+            if (CI_int >= NewKey.Length)
             {
                 return "";
             }
@@ -205,11 +205,11 @@ public class MessageDate
     }
     public bool MessageHead2Byte(byte[] data, int dataIndex)
     {
-        if (data.Length < HeadSize)
+        if (data.Length < dataIndex + HeadSize)
         {
             return false;
         }
-        int i = 0;
+        int i = dataIndex;
 
         data[i] = HeadPad;
         i++;
@@ -343,7 +343,7 @@ public class MessageDate
     {
         if ((int)(ReadIndex + len) <= MessageSize)
         {
-            date = BitConverter.ToString(MessageValue, ReadIndex);
+            date = Encoding.UTF8.GetString(MessageValue, ReadIndex, len);
             ReadIndex += (ushort)len;
             return len;
         }

@@ -46,13 +46,13 @@ public class cirularqueue
         }
         if (this.IsEmpty())
         {
-            return this.MaxSize;
+            return this.MaxSize - 1;
         }
         if (this.rear > this.front)
         {
-            return (this.MaxSize - (this.rear - this.front));
+            return (this.MaxSize - 1 - (this.rear - this.front));
         }
-        return (this.front - this.rear);
+        return (this.front - this.rear - 1);
     }
 
     private byte Getque()
@@ -80,7 +80,7 @@ public class cirularqueue
 
     public int GetUseDateNum()
     {
-        return (this.MaxSize - this.GetFreeDateNum());
+        return (this.MaxSize - 1 - this.GetFreeDateNum());
     }
 
     public bool IsEmpty()

@@ -129,4 +129,17 @@ public class ClientSocketTests
         Assert.True(SpinWait.SpinUntil(() => events.Count == 3, 5000));
         Assert.Equal(new[] { "ConnectFinish True", "SocketError connect is disconnect read=0", "SocketClose" }, events);
     }
+
+    [Fact]
+    public void ServerResetRaisesSocketErrorThenSocketClose()
+    {
+        clientSocket client = Client();
+        client.SockConnect();
+        Socket peer = listener.AcceptSocket();
+        peer.Close(0);   // RST: EndRead 抛出 IOException
+
+        Assert.True(SpinWait.SpinUntil(() => events.Count == 3, 5000));
+        Assert.StartsWith("SocketError ", events.ElementAt(1));
+        Assert.Equal("SocketClose", events.ElementAt(2));
+    }
 }

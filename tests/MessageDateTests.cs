@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -31,6 +32,11 @@ public class MessageDateTests
         byte[] again = new byte[MessageDate.MessageHeadSize];
         back.MessageHead2Byte(again);
         Assert.Equal(head, again);   // uid, token and the check byte come back too
+        byte[] larger = new byte[MessageDate.MessageHeadSize + 5];
+        Assert.True(msg.MessageHead2Byte(larger, 5));
+        Assert.Equal(new byte[5], larger.Take(5));
+        Assert.Equal(head, larger.Skip(5));
+        Assert.False(msg.MessageHead2Byte(larger, 6));
 
         back.MessageValue = msg.MessageValue;
         Assert.Equal(200, back.ReadByte());
@@ -40,6 +46,10 @@ public class MessageDateTests
         Assert.Equal(65000, back.ReadUInt16());
         Assert.Equal(4000000000u, back.ReadUInt32());
         Assert.Equal("abc", back.ReadString(3, Encoding.UTF8));
+        string text = "";
+        back.SetReadSize(21);
+        Assert.Equal(3, back.ReadDate(ref text, 3));
+        Assert.Equal("abc", text);
         byte[] tail = new byte[2];
         Assert.Equal(2, back.ReadDate(ref tail));
         Assert.Equal(new byte[] { 9, 8 }, tail);
@@ -79,6 +89,7 @@ public class MessageDateTests
         Assert.Equal("", MessageDate.jalrevex_encrypt_str("a b"));
         Assert.Equal("", MessageDate.jalrevex_Decodeencrypt_str("12ab"));
         Assert.Equal("", MessageDate.jalrevex_Decodeencrypt_str("0912"));
+        Assert.Equal("", MessageDate.jalrevex_Decodeencrypt_str("1173"));
     }
 
     [Fact]

@@ -26,9 +26,12 @@ public class cirularqueueTests
     public void FullQueueTakesNoMore()
     {
         cirularqueue queue = new cirularqueue(8);
+        Assert.Equal(7, queue.GetFreeDateNum());
 
         Assert.Equal(7, queue.Add2Queue(new byte[10], 0, 10));
         Assert.True(queue.IsFull());
+        Assert.Equal(7, queue.GetUseDateNum());
+        Assert.False(queue.GetQueueDate(new byte[8], 8));
         Assert.Equal(0, queue.Add2Queue(new byte[] { 1 }, 0, 1));
     }
 }
