@@ -80,7 +80,7 @@ public class MessageDate
     {
         byte checkgp = 23;
 
-        checkgp = (byte)((int)((checkgp | (int)(msg.MessageSize & 0xFF) | (int)(msg.MessageOrder & 0xFF)) & ((int)(msg.MessageSCmd & 0xFF) | (int)(msg.MessageUid & 0xFF)) | (int)(msg.MessageToken & 0xFF)));
+        checkgp = (byte)((checkgp | (msg.MessageSize & 0xFF) | (msg.MessageOrder & 0xFF)) & ((msg.MessageSCmd & 0xFF) | (msg.MessageUid & 0xFF)) | (msg.MessageToken & 0xFF));
 
         msg.MessageCheck = checkgp;
     }
@@ -236,11 +236,11 @@ public class MessageDate
 
     public byte ReadByte()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(byte));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(byte));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             byte value = MessageValue[ReadIndex];
-            ReadIndex += 0x01; ;
+            ReadIndex += 0x01;
             return value;
         }
         return 0;
@@ -249,7 +249,7 @@ public class MessageDate
     public int ReadDate(ref byte[] date)
     {
         int iLength = date.Length;
-        if ((int)(ReadIndex + iLength) <= (int)MessageSize)
+        if (ReadIndex + iLength <= MessageSize)
         {
             Array.Copy(MessageValue, ReadIndex, date, 0, iLength);
             ReadIndex += (ushort)iLength;
@@ -259,8 +259,8 @@ public class MessageDate
     }
     public int ReadDate(ref byte date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(date);
+        if (ReadIndex + Uilen <= MessageSize)
         {
             date = MessageValue[ReadIndex];
             ReadIndex += (ushort)Uilen;
@@ -270,8 +270,8 @@ public class MessageDate
     }
     public int ReadDate(ref Int16 date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(date);
+        if (ReadIndex + Uilen <= MessageSize)
         {
             date = BitConverter.ToInt16(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -281,8 +281,8 @@ public class MessageDate
     }
     public int ReadDate(ref Int32 date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(date);
+        if (ReadIndex + Uilen <= MessageSize)
         {
             date = BitConverter.ToInt32(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -293,8 +293,8 @@ public class MessageDate
 
     public int ReadDate(ref Int64 date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(date);
+        if (ReadIndex + Uilen <= MessageSize)
         {
             date = BitConverter.ToInt64(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -305,8 +305,8 @@ public class MessageDate
 
     public int ReadDate(ref ushort date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(date);
+        if (ReadIndex + Uilen <= MessageSize)
         {
             date = BitConverter.ToUInt16(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -317,8 +317,8 @@ public class MessageDate
 
     public int ReadDate(ref uint date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(date);
+        if (ReadIndex + Uilen <= MessageSize)
         {
             date = BitConverter.ToUInt32(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -329,8 +329,8 @@ public class MessageDate
 
     public int ReadDate(ref ulong date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(date);
+        if (ReadIndex + Uilen <= MessageSize)
         {
             date = BitConverter.ToUInt64(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -341,7 +341,7 @@ public class MessageDate
 
     public int ReadDate(ref string date, int len)
     {
-        if ((int)(ReadIndex + len) <= MessageSize)
+        if (ReadIndex + len <= MessageSize)
         {
             date = Encoding.UTF8.GetString(MessageValue, ReadIndex, len);
             ReadIndex += (ushort)len;
@@ -352,8 +352,8 @@ public class MessageDate
 
     public Int16 ReadInt16()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int16));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(Int16));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             Int16 value = BitConverter.ToInt16(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -364,8 +364,8 @@ public class MessageDate
 
     public Int32 ReadInt32()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(Int32));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             Int32 value = BitConverter.ToInt32(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -376,8 +376,8 @@ public class MessageDate
 
     public Int64 ReadInt64()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int64));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(Int64));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             Int64 value = BitConverter.ToInt64(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -389,11 +389,11 @@ public class MessageDate
 
     public SByte ReadSByte()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(SByte));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(SByte));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             SByte value = (SByte)MessageValue[ReadIndex];
-            ReadIndex += 0x01; ;
+            ReadIndex += 0x01;
             return value;
         }
         return -1;
@@ -404,7 +404,7 @@ public class MessageDate
         if (ReadIndex <= MessageSize)
         {
             string msg = enc.GetString(MessageValue, ReadIndex, MessageSize - ReadIndex);
-            ReadIndex = (ushort)MessageSize;
+            ReadIndex = MessageSize;
             return msg;
         }
 
@@ -413,7 +413,7 @@ public class MessageDate
 
     public string ReadString(int len, Encoding enc)
     {
-        if ((int)(ReadIndex + len) <= (int)MessageSize)
+        if (ReadIndex + len <= MessageSize)
         {
             string value = enc.GetString(MessageValue, ReadIndex, len);
             ReadIndex += (ushort)len;
@@ -424,8 +424,8 @@ public class MessageDate
 
     public UInt16 ReadUInt16()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(UInt16));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(UInt16));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             UInt16 value = BitConverter.ToUInt16(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -437,8 +437,8 @@ public class MessageDate
     public UInt32 ReadUInt32()
     {
 
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(UInt32));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(UInt32));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             UInt32 value = BitConverter.ToUInt32(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -450,8 +450,8 @@ public class MessageDate
 
     public UInt64 ReadUInt64()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(UInt64));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(UInt64));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             UInt64 value = BitConverter.ToUInt64(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -463,8 +463,8 @@ public class MessageDate
 
     public double ReadDouble()
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(typeof(double));
-        if ((int)(ReadIndex + Uilen) <= MessageSize)
+        int Uilen = Marshal.SizeOf(typeof(double));
+        if (ReadIndex + Uilen <= MessageSize)
         {
             double value = BitConverter.ToDouble(MessageValue, ReadIndex);
             ReadIndex += (ushort)Uilen;
@@ -475,7 +475,7 @@ public class MessageDate
 
     public string ReadUTf8String(int len)
     {
-        if ((int)(ReadIndex + len) <= (int)MessageSize)
+        if (ReadIndex + len <= MessageSize)
         {
             string value = Encoding.UTF8.GetString(MessageValue, ReadIndex, len);
             ReadIndex += (ushort)len;
@@ -488,7 +488,7 @@ public class MessageDate
     {
         if (index > MessageSize)
         {
-            index = (ushort)MessageSize;
+            index = MessageSize;
         }
 
         ReadIndex = index;
@@ -504,14 +504,14 @@ public class MessageDate
     }
     public int WriteDate(byte date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
+        int Uilen = Marshal.SizeOf(date);
         MessageValue[MessageSize] = date;
         MessageSize += (ushort)Uilen;
         return MessageSize;
     }
     public int WriteDate(Int16 int16)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(int16);
+        int Uilen = Marshal.SizeOf(int16);
         GameMath.Short16ToBytes(int16, MessageValue, MessageSize);
         MessageSize += (ushort)Uilen;
         return MessageSize;
@@ -519,7 +519,7 @@ public class MessageDate
 
     public int WriteDate(Int32 int32)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(int32);
+        int Uilen = Marshal.SizeOf(int32);
         GameMath.Int32ToBytes(int32, MessageValue, MessageSize);
         MessageSize += (ushort)Uilen;
         return MessageSize;
@@ -527,7 +527,7 @@ public class MessageDate
 
     public int WriteDate(Int64 int64)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(int64);
+        int Uilen = Marshal.SizeOf(int64);
         GameMath.LongToBytes(int64, MessageValue, MessageSize);
         MessageSize += (ushort)Uilen;
         return MessageSize;
@@ -535,14 +535,14 @@ public class MessageDate
 
     public int WriteDate(SByte date)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(date);
+        int Uilen = Marshal.SizeOf(date);
         MessageValue[MessageSize] = (byte)date;
         MessageSize += (ushort)Uilen;
         return MessageSize;
     }
     public int WriteDate(UInt16 uint16)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(uint16);
+        int Uilen = Marshal.SizeOf(uint16);
         GameMath.Ushort16ToBytes(uint16, MessageValue, MessageSize);
         MessageSize += (ushort)Uilen;
         return MessageSize;
@@ -550,7 +550,7 @@ public class MessageDate
 
     public int WriteDate(UInt32 uint32)
     {
-        int Uilen = (int)System.Runtime.InteropServices.Marshal.SizeOf(uint32);
+        int Uilen = Marshal.SizeOf(uint32);
         GameMath.Int32ToBytes((Int32)uint32, MessageValue, MessageSize);
         MessageSize += (ushort)Uilen;
         return MessageSize;
