@@ -136,8 +136,7 @@ public class MessageDate
 
         string ci_str = "";
 
-        int ci = 0;
-        for (ci = 0; ci < Encrypt_str.Length / 2; ci++)
+        for (int ci = 0; ci < Encrypt_str.Length / 2; ci++)
         {
             int CI_int = Convert.ToInt32(Encrypt_str.Substring(ci, 1) + Encrypt_str.Substring(ci + Encrypt_str.Length / 2, 1));
             if (CI_int >= NewKey.Length)
@@ -165,8 +164,7 @@ public class MessageDate
             return "";
         }
 
-        System.Random ii = new System.Random();
-        int EncryptIndex = ii.Next(11, 60);
+        int EncryptIndex = new System.Random().Next(11, 60);
 
 
         string NewKey = "@@@@@@@@@@" + key.Substring(EncryptIndex, key.Length - EncryptIndex) + key.Substring(0, EncryptIndex);
